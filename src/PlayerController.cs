@@ -315,6 +315,8 @@ public class PlayerController : MonoBehaviour
                 }
 
                 HandleSwipeInput();
+                HandleKeyboardInput();
+                HandleMouseInput();
                 break;
         }
     }

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>Sits beside the Camera that the player reads taps through.</summary>
+public class CameraController : MonoBehaviour
+{
+}

@@ -1,0 +1,27 @@
+public enum MessageType
+{
+    PlayerObjectLoaded,
+    PlayerMoved,
+    PlayerWalkedAgainstWall,
+    PlayerTeleported,
+    PlayerMoveAnimationStateUpdated,
+    LerpPlayerPosition,
+    PlayerDiedByWalkingIntoLava,
+    PlayerRespawned,
+    PlayerLostAllLives,
+    SquishyMovingIntoEnemyStart,
+    SquishyMovingIntoEnemyFinish,
+    SpawnPointThrowDirectionUpdated,
+    SpawnPointThrowCancelled,
+    SpawnPointReachedTile,
+    SpawnPointFellInLavaAndIsReturning,
+    SpawnPointReturned,
+    EnemyMoved,
+    EnemyTeleported,
+    GamePaused,
+    GameUnpaused,
+    LevelWon,
+    LevelFailed,
+    ResetLevel,
+    LevelReinitialized
+}

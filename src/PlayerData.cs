@@ -1,0 +1,4 @@
+public class PlayerData
+{
+    public float swipeSensitivity = 15;
+}

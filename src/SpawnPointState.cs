@@ -1,0 +1,7 @@
+public enum SpawnPointState
+{
+    Flying,
+    Landed,
+    Dissolving,
+    Dissolved
+}
