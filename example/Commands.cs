@@ -72,7 +72,7 @@ public static class Commands
         return Status(player);
     }
 
-    public static string Status(PlayerController player)
+    private static string Status(PlayerController player)
     {
         var marker = GameManager.instance.theSpawnPoint;
         return $"player {player.playerPos} {player.state} lives {player.lives}, marker " + (marker ? $"{marker.state} {marker.tilePosition}" : "none");
