@@ -42,7 +42,7 @@ public class PlayerController : MonoBehaviour
     /// </summary>
     private readonly Vector3Int[] throwDirections =
     {new Vector3Int(0,1,0), new Vector3Int(0,-1,0), new Vector3Int(-1,0,0), new Vector3Int(1,0,0), new Vector3Int(-1,1,0), new Vector3Int(1,1,0), new Vector3Int(-1,-1,0), new Vector3Int(1,-1,0)};
-    private SpriteRenderer the_renderer;
+    private SpriteRenderer spriteRenderer;
     /// <summary>
     /// Reads only the top of the stack. While Suspended or PlayingMoveAnimation sits on top,
     /// callers see that state instead of the one beneath it.
@@ -122,14 +122,14 @@ public class PlayerController : MonoBehaviour
         // The player's sensitivity setting replaces the inspector value before the walk threshold
         // is computed.
         minTouchScreenFraction = GameManager.instance.playerData.swipeSensitivity;
-        the_renderer = GetComponentInChildren<SpriteRenderer>();
+        spriteRenderer = GetComponentInChildren<SpriteRenderer>();
         BlonkAnimation = GetComponentInChildren<BlonkAnimation>();
 
         // Screen.width / 2 is integer division, then the sum is divided as a float. Example:
         // 1080x1920 with a fraction of 15 gives (540 + 1920) / 15 = 164 pixels. A larger fraction
         // lets a shorter swipe count as a step.
         calculatedMinDistanceForWalk = (Screen.width / 2 + Screen.height) / minTouchScreenFraction;
-        if (the_renderer == null)
+        if (spriteRenderer == null)
         {
             Debug.LogError("Player doesn't have SpriteRenderer on same object as PlayerController...");
         }
@@ -144,9 +144,9 @@ public class PlayerController : MonoBehaviour
         throwDirection = Direction.UP;
         var bounds = tilemap.cellBounds;
         var allTiles = tilemap.GetTilesBlock(bounds);
-        var cel = tilemap.WorldToCell(transform.position);
-        lastTile = tilemap.GetTile(cel);
-        playerPos = cel;
+        var cell = tilemap.WorldToCell(transform.position);
+        lastTile = tilemap.GetTile(cell);
+        playerPos = cell;
 
         state = PlayerStates.Alive;
 
@@ -250,10 +250,10 @@ public class PlayerController : MonoBehaviour
             // FirstOrDefault yields default(PlayerStates) when nothing matches, and that default
             // is Dead (value 0, because None is -1). A result other than Dead therefore means a
             // PlayingMoveAnimation entry was found.
-            PlayerStates statesToBeRemoved = stateStack.list.FirstOrDefault(st => st == PlayerStates.PlayingMoveAnimation);
-            if (statesToBeRemoved != PlayerStates.Dead)
+            PlayerStates stateToBeRemoved = stateStack.list.FirstOrDefault(st => st == PlayerStates.PlayingMoveAnimation);
+            if (stateToBeRemoved != PlayerStates.Dead)
             {
-                stateStack.Remove(statesToBeRemoved);
+                stateStack.Remove(stateToBeRemoved);
             }
         }
     }
@@ -283,7 +283,7 @@ public class PlayerController : MonoBehaviour
 
     private void OnLevelReinitialized(Message obj)
     {
-        the_renderer.enabled = true;
+        spriteRenderer.enabled = true;
         state = PlayerStates.Alive;
     }
 
@@ -351,8 +351,8 @@ public class PlayerController : MonoBehaviour
     {
         if (Input.GetMouseButtonDown(0) && hasThrowSpawnPointAbility)
         {
-            Vector2 mouseToPlayer = Input.mousePosition - Camera.main.WorldToScreenPoint(transform.position);
-            if (mouseToPlayer.magnitude < minTouchDistanceThrow)
+            Vector2 playerToMouse = Input.mousePosition - Camera.main.WorldToScreenPoint(transform.position);
+            if (playerToMouse.magnitude < minTouchDistanceThrow)
             {
                 canThrow = false;
             }
@@ -360,14 +360,14 @@ public class PlayerController : MonoBehaviour
             {
                 canThrow = true;
             }
-            float angleFromYAxis = Vector3.Angle(Vector3.right, mouseToPlayer);
+            float angleFromXAxis = Vector3.Angle(Vector3.right, playerToMouse);
             // The mouse path clamps to at least 1 cell, whereas the two-finger path allows 0.
-            calculatedThrowDistFromSwipe = Mathf.Clamp((int)(mouseToPlayer.magnitude / distPerStep), 1, maxThrowDist);
-            throwDirection = GetDirByAngle(angleFromYAxis, mouseToPlayer);
+            calculatedThrowDistFromSwipe = Mathf.Clamp((int)(playerToMouse.magnitude / distPerStep), 1, maxThrowDist);
+            throwDirection = GetDirByAngle(angleFromXAxis, playerToMouse);
             BlonkAnimation mouseAim = FindObjectOfType<BlonkAnimation>();
             if (mouseAim)
             {
-                mouseAim.throwDir = mouseToPlayer;
+                mouseAim.throwDir = playerToMouse;
             }
             if (canThrow)
             {
@@ -469,7 +469,7 @@ public class PlayerController : MonoBehaviour
         {
             yield return new WaitUntil(IsInMachineControllableState);
             state = PlayerStates.WalkSequence;
-            var dirToMove = points[i] - playerPos;
+            var step = points[i] - playerPos;
             // The walk stops before a cell holding an enemy or a wall.
             if (EnemyController.activeEnemies.FirstOrDefault(e => e.currentTilePosition == points[i]) != null)
             {
@@ -479,7 +479,7 @@ public class PlayerController : MonoBehaviour
             {
                 break;
             }
-            Move(dirToMove);
+            Move(step);
         }
         GameManager.instance.DeactivateWalkSequenceTarget();
         walkSequenceRoutine = null;
@@ -552,7 +552,7 @@ public class PlayerController : MonoBehaviour
                 canThrow = false;
             }
 
-            float angleFromYAxis = Vector3.Angle(Vector3.right, secondTouchData);
+            float angleFromXAxis = Vector3.Angle(Vector3.right, secondTouchData);
             // Example: a 250 px relative drag with distPerStep 100 gives 2 cells. A drag under 100
             // px gives 0, and the result never exceeds maxThrowDist.
             calculatedThrowDistFromSwipe = Mathf.Clamp((int)(secondTouchData.magnitude / distPerStep), 0, maxThrowDist);
@@ -565,12 +565,12 @@ public class PlayerController : MonoBehaviour
                 case TouchPhase.Moved:
                     // throwDirections is indexed by (int)Direction, so its order must match the
                     // Direction enum.
-                    GameManager.instance.messageHub.BroadcastImmediate(new Message(MessageType.SpawnPointThrowDirectionUpdated, new PlayerTakeAimData(this, throwDirections[(int)GetDirByAngle(angleFromYAxis, secondTouchData)], secondTouchData, calculatedThrowDistFromSwipe)));
+                    GameManager.instance.messageHub.BroadcastImmediate(new Message(MessageType.SpawnPointThrowDirectionUpdated, new PlayerTakeAimData(this, throwDirections[(int)GetDirByAngle(angleFromXAxis, secondTouchData)], secondTouchData, calculatedThrowDistFromSwipe)));
                     break;
                 case TouchPhase.Stationary:
                     break;
                 case TouchPhase.Ended:
-                    throwDirection = GetDirByAngle(angleFromYAxis, secondTouchData);
+                    throwDirection = GetDirByAngle(angleFromXAxis, secondTouchData);
                     if (canThrow)
                     {
                         if (!ThrowSpawnPoint(throwDirection))
@@ -598,7 +598,7 @@ public class PlayerController : MonoBehaviour
                     firstTouchStartPos = firstTouch.position;
                     break;
                 case TouchPhase.Ended:
-                    throwDirection = GetDirByAngle(angleFromYAxis, secondTouchData);
+                    throwDirection = GetDirByAngle(angleFromXAxis, secondTouchData);
                     if (canThrow)
                     {
                         if (!ThrowSpawnPoint(throwDirection))
@@ -680,9 +680,9 @@ public class PlayerController : MonoBehaviour
     void Move(Direction dir)
     {
         var ogPos = playerPos;
-        var dirNum = directions[(int)dir];
-        var tile = tilemap.GetTile(playerPos + dirNum);
-        var trgPos = HandleTileEntry(tile, ogPos, ogPos + dirNum);
+        var step = directions[(int)dir];
+        var tile = tilemap.GetTile(playerPos + step);
+        var trgPos = HandleTileEntry(tile, ogPos, ogPos + step);
         // Nothing is broadcast when HandleTileEntry rejected the move or ended it in an enemy.
         if (trgPos != ogPos)
         {
@@ -850,28 +850,28 @@ public class PlayerController : MonoBehaviour
         for (int i = 1; i <= calculatedThrowDistFromSwipe; i++)
         {
             tilePos = playerPos + throwDirections[(int)dir] * i;
-            bool one = false, two = false;
+            bool sideOneBlocked = false, sideTwoBlocked = false;
             if (dir == Direction.DOWNLEFT || dir == Direction.DOWNRIGHT || dir == Direction.UPLEFT || dir == Direction.UPRIGHT)
             {
                 // These are the two cells that share a side with both the previous diagonal cell
                 // and this one. They are offset back along x and along y respectively.
-                var leftOne = tilePos - new Vector3Int(throwDirections[(int)dir].x, 0, 0);
-                var leftTwo = tilePos - new Vector3Int(0, throwDirections[(int)dir].y, 0);
-                var tileOne = tilemap.GetTile(leftOne);
-                var tileTwo = tilemap.GetTile(leftTwo);
-                if (!GameManager.IsTileWalkable(leftOne))
+                var sideOne = tilePos - new Vector3Int(throwDirections[(int)dir].x, 0, 0);
+                var sideTwo = tilePos - new Vector3Int(0, throwDirections[(int)dir].y, 0);
+                var tileOne = tilemap.GetTile(sideOne);
+                var tileTwo = tilemap.GetTile(sideTwo);
+                if (!GameManager.IsTileWalkable(sideOne))
                 {
-                    one = true;
+                    sideOneBlocked = true;
                 }
-                if (!GameManager.IsTileWalkable(leftTwo))
+                if (!GameManager.IsTileWalkable(sideTwo))
                 {
-                    two = true;
+                    sideTwoBlocked = true;
                 }
             }
             var tile = tilemap.GetTile(tilePos);
             if (tile != null)
             {
-                if (!GameManager.IsTileWalkable(tilePos) || (one && two))
+                if (!GameManager.IsTileWalkable(tilePos) || (sideOneBlocked && sideTwoBlocked))
                 {
                     // Example: a 3-cell throw with a wall on cell 2 keeps 1 cell.
                     calculatedThrowDist = i - 1;
@@ -924,7 +924,7 @@ public class PlayerController : MonoBehaviour
         playerPos = GameManager.instance.theSpawnPoint.tilePosition;
         transform.position = GameManager.instance.tilemap.CellToWorld(playerPos);
         lastTile = GameManager.instance.tilemap.GetTile(playerPos);
-        the_renderer.enabled = true;
+        spriteRenderer.enabled = true;
         state = PlayerStates.Alive;
         // OnRespawned reacts to this message and fails the level if an enemy stands on the
         // marker's cell.
