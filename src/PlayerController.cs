@@ -142,8 +142,6 @@ public class PlayerController : MonoBehaviour
     {
         stateStack = new StackedList<PlayerStates>();
         throwDirection = Direction.UP;
-        var bounds = tilemap.cellBounds;
-        var allTiles = tilemap.GetTilesBlock(bounds);
         var cell = tilemap.WorldToCell(transform.position);
         lastTile = tilemap.GetTile(cell);
         playerPos = cell;
@@ -260,9 +258,8 @@ public class PlayerController : MonoBehaviour
 
     private void OnTransformPositionUpdated(Message obj)
     {
-        Vector2 data = (Vector2)obj.data;
         // Converting from Vector2 sets z to 0.
-        transform.position = data;
+        transform.position = (Vector2)obj.data;
     }
 
     private void OnSpawnPointFellInLava(Message obj)
@@ -628,7 +625,7 @@ public class PlayerController : MonoBehaviour
     /// </summary>
     Direction GetDirByAngle(float angle, Vector2 swipeDir)
     {
-        bool swipeUp = swipeDir.y > 0 ? true : false;
+        bool swipeUp = swipeDir.y > 0;
         if (angle <= 112.5f && angle > 67.5f)
         {
             if (swipeUp)
@@ -696,10 +693,9 @@ public class PlayerController : MonoBehaviour
     void Move(Vector3Int dir)
     {
         var ogPos = playerPos;
-        var dirNum = dir;
-        dirToMove = dirMap[dirNum];
-        var tile = tilemap.GetTile(playerPos + dirNum);
-        var trgPos = HandleTileEntry(tile, ogPos, ogPos + dirNum);
+        dirToMove = dirMap[dir];
+        var tile = tilemap.GetTile(playerPos + dir);
+        var trgPos = HandleTileEntry(tile, ogPos, ogPos + dir);
         if (trgPos != ogPos)
         {
             if (state == PlayerStates.Alive || state == PlayerStates.PlayingMoveAnimation)
@@ -857,8 +853,6 @@ public class PlayerController : MonoBehaviour
                 // and this one. They are offset back along x and along y respectively.
                 var sideOne = tilePos - new Vector3Int(throwDirections[(int)dir].x, 0, 0);
                 var sideTwo = tilePos - new Vector3Int(0, throwDirections[(int)dir].y, 0);
-                var tileOne = tilemap.GetTile(sideOne);
-                var tileTwo = tilemap.GetTile(sideTwo);
                 if (!GameManager.IsTileWalkable(sideOne))
                 {
                     sideOneBlocked = true;

@@ -120,13 +120,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The cells from min up to, not including, max.</summary>
-    public struct BoundsInt
-    {
-        public Vector3Int min;
-        public Vector3Int max;
-    }
-
     public struct Quaternion
     {
         public static Quaternion identity
