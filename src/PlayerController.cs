@@ -41,7 +41,7 @@ public class PlayerController : MonoBehaviour
     /// results are indexed.
     /// </summary>
     private readonly Vector3Int[] throwDirections =
-    {new Vector3Int(0,1,0), new Vector3Int(0,-1,0), new Vector3Int(-1,0,0), new Vector3Int(1,0,0), new Vector3Int(-1,1,0), new Vector3Int(1,1,0), new Vector3Int(-1,-1,0), new Vector3Int(1,-1,0)};
+    {Vector3Int.up, Vector3Int.down, Vector3Int.left, Vector3Int.right, new Vector3Int(-1,1,0), new Vector3Int(1,1,0), new Vector3Int(-1,-1,0), new Vector3Int(1,-1,0)};
     private SpriteRenderer spriteRenderer;
     /// <summary>
     /// Reads only the top of the stack. While Suspended or PlayingMoveAnimation sits on top,
